@@ -96,6 +96,10 @@ namespace keycheck
                         return;
                 }
             }
+            else
+            {
+                URL += IP;
+            }
 
             try
             {
