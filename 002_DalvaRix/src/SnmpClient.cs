@@ -167,7 +167,7 @@ namespace DalvaRix
                 String Ssh_Hostkey_DSA = result.Pdu.VbList[i].Value.ToString();
                 i++;
 
-                _SshSettings = new SNMP.SshSettings(Ssh_Ciphers_Enc, Ssh_Ciphers_Mac, Ssh_Kex, Ssh_Pubkey, Ssh_Hostkey_RSA, Ssh_Hostkey_DSA);
+                _SshSettings = new SNMP.SshSettings(Ssh_Pubkey, Ssh_Kex, Ssh_Ciphers_Enc, Ssh_Ciphers_Mac, Ssh_Hostkey_RSA, Ssh_Hostkey_DSA);
             }
 
             // TLS versions
