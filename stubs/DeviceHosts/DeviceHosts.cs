@@ -27,7 +27,7 @@ namespace Stubs
             }
             _Started = true;
             Listen(443, AnswerClientHello);
-            Listen(22, client => { });
+            Listen(22, stream => { });
         }
 
         static void Listen(int port, Action<NetworkStream> serve)
@@ -97,6 +97,7 @@ namespace Stubs
             stream.Write(record, 0, record.Length);
             stream.Write(body, 0, body.Length);
             stream.Flush();
+            // Gives the client time to read the answer before the connection closes.
             Thread.Sleep(500);
         }
 

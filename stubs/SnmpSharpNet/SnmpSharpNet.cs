@@ -70,13 +70,7 @@ namespace SnmpSharpNet
         {
             switch (type)
             {
-                case 0x02:
-                    long value = content.Length > 0 && content[0] >= 0x80 ? -1 : 0;
-                    foreach (byte b in content)
-                    {
-                        value = value << 8 | b;
-                    }
-                    return new Integer32((int)value);
+                case 0x02: return new Integer32(BerReader.ToInteger(content));
                 case 0x05: return new Null();
                 case 0x06: return new Oid(content);
                 case 0x40: return new IpAddress(content);
@@ -466,7 +460,20 @@ namespace SnmpSharpNet
 
         public int ReadInteger()
         {
-            return int.Parse(AsnType.Decode(0x02, Read(0x02)).ToString());
+            return ToInteger(Read(0x02));
+        }
+
+        /// <summary>
+        /// Two's complement, big-endian.
+        /// </summary>
+        public static int ToInteger(byte[] content)
+        {
+            long value = content.Length > 0 && content[0] >= 0x80 ? -1 : 0;
+            foreach (byte b in content)
+            {
+                value = value << 8 | b;
+            }
+            return (int)value;
         }
     }
 
