@@ -17,15 +17,8 @@ namespace Stubs
         /// </summary>
         const string DefaultCertificate = "MIICuzCCAaMCFAQfQ3+kCVaTMFeVJTmeSjXIotniMA0GCSqGSIb3DQEBCwUAMBkxFzAVBgNVBAMMDmRlZmF1bHQtZGV2aWNlMCAXDTI2MTIxMzIyMzUwNFoYDzIxMjYxMTE5MjIzNTA0WjAZMRcwFQYDVQQDDA5kZWZhdWx0LWRldmljZTCCASIwDQYJKoZIhvcNAQEBBQADggEPADCCAQoCggEBAK2Kgt5FS5v00pJlPw0cO57OL5E+ffL0AmY0juABykm57rBhMBYpN6D0FBjU68Bf8O6K4LXgDipHQ5VAiI6z5btxb485sQOyuuGbikXoRIZ8YFdtEmlZHpvm8a6dkhjIH86LA8zmKPy1G66Q8fMsQVgP3Ql4Idx+GwCWBXX5YlB77wQf2jpdXwDbJdMRVdzqWJNiisDihts7nDWkCcV7rCp6AYNnf09bFgTT97iLZq3f8RvPK5awY6OC8cKhZZvNzHmU/hL/0neYgzrnU7Rc2SMXTIh7+MD4wE2FUbVH0GE9ttBrW4ON/GQ/cxALlN+r2ET4E6eSFEjOkWWc3dOLyIsCAwEAATANBgkqhkiG9w0BAQsFAAOCAQEAL7mJP6K0P1SHUK/+J2hDSYfOlE2Ri5dDv6m7U8Kmg1QFmFT6JOIj0lif33KPwYHHmIf4XeZrakSMNNWRbVKg2iShZVCh0FBiK3H5SJ/T7wd7RscZXExpTUxtVYHJ8MPh0IAm49z9gtgtE5cRzejok+E1Q5ThdB/q7wWXRe7gpoDZskOjWnAu3x54RP9wXSs8X4WyGH+auVHbqTgQIpKdGQIYDZkYMF2idqoliEvv2GcbZvRFaMnyl4p+Uo2LCVqG+FmbOPsxaatk7eSNWIkBxiDhO5bxGTSDXccoJZCBExzJLq0bQGjrkdU+Ki4SaF37+kNEvxX8RM4T8pEF0LDoUA==";
 
-        static bool _Started;
-
         public static void Start()
         {
-            if (_Started)
-            {
-                return;
-            }
-            _Started = true;
             Listen(443, AnswerClientHello);
             Listen(22, stream => { });
         }
