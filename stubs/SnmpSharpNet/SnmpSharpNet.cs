@@ -313,7 +313,7 @@ namespace SnmpSharpNet
             VbList = new VbCollection();
         }
 
-        public PduType Type { get; internal set; }
+        public PduType Type { get; private set; }
 
         /// <summary>
         /// 0 until the PDU is sent; UdpTarget then gives it a fresh id.
