@@ -11,8 +11,8 @@ namespace Security.Tests
 {
     /// <summary>
     /// Reads the device stand-in (snmpsimd with stubs/device on 127.0.0.1:161): community "public"
-    /// has a plain sysObjectID, "router500" one that holds "2356.500" and no mail, LANCAPI or WLAN
-    /// objects.
+    /// has a plain sysObjectID, "router500" one that holds "2356.500", no mail, LANCAPI or WLAN
+    /// objects, and no answer for the TLS mask.
     /// </summary>
     public class DalvaRixTests
     {
@@ -83,11 +83,13 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void GetConfigReadsTheSysObjectIdTreeWithoutMailLancapiAndWlan()
+        public void GetConfigReadsTheSysObjectIdTreeWithoutMailLancapiAndWlanAndSkipsAMissingReply()
         {
             SnmpClient client = new SnmpClient("127.0.0.1", "router500");
 
             Assert.True(client.GetConfig());
+
+            Assert.Equal(6, client.TlsVersions);
 
             Assert.Equal(new[] { 3, 2, 1, 0, 3, 2, 1 }, client.AccessTable_LAN);
             Assert.Equal(new[] { 0, 0, 0, 0, 0, 0, 2 }, client.AccessTable_WAN);

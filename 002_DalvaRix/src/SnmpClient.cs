@@ -142,6 +142,7 @@ namespace DalvaRix
             catch (SnmpException ex)
             {
                 Console.WriteLine(ex.Message);
+                result = null;
             }
             if (result != null && result.Pdu.ErrorStatus == 0)
             {
@@ -183,6 +184,7 @@ namespace DalvaRix
             catch (SnmpException ex)
             {
                 Console.WriteLine(ex.Message);
+                result = null;
             }
             if (result != null && result.Pdu.ErrorStatus == 0)
             {
@@ -201,6 +203,7 @@ namespace DalvaRix
             catch (SnmpException ex)
             {
                 Console.WriteLine(ex.Message);
+                result = null;
             }
             if (result != null && result.Pdu.ErrorStatus == 0)
             {
@@ -223,6 +226,7 @@ namespace DalvaRix
             catch (SnmpException ex)
             {
                 Console.WriteLine(ex.Message);
+                result = null;
             }
             if (result != null)
             {
@@ -252,6 +256,7 @@ namespace DalvaRix
             catch (SnmpException ex)
             {
                 Console.WriteLine(ex.Message);
+                result = null;
             }
             if (result != null)
             {
