@@ -277,7 +277,7 @@ namespace DalvaRix
             // SNMP Community list
             Oid rootOid = new Oid(mibPath + ".2.7.6.1"); // setup.snmp.community_table
             // lastOid moves forward through the table with GetNext. The walk ends when a returned
-            // OID falls outside rootOid or the agent reports an error.
+            // OID falls outside rootOid, the agent reports an error or no reply is parsed.
             Oid lastOid = (Oid)rootOid.Clone();
 
             String pre = String.Empty;
@@ -366,6 +366,7 @@ namespace DalvaRix
                 else
                 {
                     Console.WriteLine("No response received from SNMP agent.");
+                    lastOid = null;
                 }
             }
 
@@ -448,6 +449,7 @@ namespace DalvaRix
                     else
                     {
                         Console.WriteLine("No response received from SNMP agent.");
+                        lastOid = null;
                     }
                 }
             }
@@ -533,6 +535,7 @@ namespace DalvaRix
                 else
                 {
                     Console.WriteLine("No response received from SNMP agent.");
+                    lastOid = null;
                 }
             }
             // The dictionaries are copied into arrays so the properties return plain arrays.
