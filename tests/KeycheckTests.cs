@@ -54,6 +54,7 @@ namespace Security.Tests
                 " ERROR: [SSH] could not establish SSH connection to device!",
                 " WARNING: [SSL] Default SSL certificate installed (CN=default-device, valid till ",
                 "Checking 127.0.0.2 (Filiale)",
+                " ERROR: [SSH] could not establish SSH connection to device!",
                 " ERROR: [SSL] could not establish SSL connection to device!",
                 "DONE."
             };

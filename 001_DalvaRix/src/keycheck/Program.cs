@@ -136,7 +136,7 @@ namespace keycheck
                 sshclient.Connect();
                 sshclient.Disconnect();
             }
-            catch (SshConnectionException)
+            catch (Exception e) when (e is SshConnectionException || e is SocketException || e is SshOperationTimeoutException)
             {
                 System.Console.WriteLine(" ERROR: [SSH] could not establish SSH connection to device!");
             }
