@@ -143,6 +143,7 @@ namespace keycheck
             catch ( Exception )
             {
             }
+            sshclient.Dispose();
         }
 
         static void Main(string[] args)
