@@ -44,7 +44,8 @@ namespace Security.Tests
             string[] output = Run(Settings
                 + "Device1_Name=Zentrale\nDevice1_Parameters=1;0;0;127.0.0.1;0;0;0;;\n"
                 + "Device2_Name=Modem\nDevice2_Parameters=1;0;0;COM1;0;0;0;;\n"
-                + "Device3_Name=Filiale\nDevice3_Parameters=1;0;0;127.0.0.2;0;0;0;;\n");
+                + "Device3_Name=Filiale\nDevice3_Parameters=1;0;0;127.0.0.2;0;0;0;;\n"
+                + "Device4_Name=Lokal\nDevice4_Parameters=1;0;0;localhost;0;0;0;;\n");
 
             string[] expected =
             {
@@ -56,6 +57,9 @@ namespace Security.Tests
                 "Checking 127.0.0.2 (Filiale)",
                 " ERROR: [SSH] could not establish SSH connection to device!",
                 " ERROR: [SSL] could not establish SSL connection to device!",
+                "Checking localhost (Lokal)",
+                " ERROR: [SSH] could not establish SSH connection to device!",
+                " WARNING: [SSL] Default SSL certificate installed (CN=default-device, valid till ",
                 "DONE."
             };
             Assert.Equal(expected.Length, output.Length);
