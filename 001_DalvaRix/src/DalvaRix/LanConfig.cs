@@ -127,6 +127,7 @@ namespace DalvaRix
                                 else
                                 {
                                     // In case of an error, reset the list
+                                    r.Close();
                                     return ( new ArrayList() );
                                 }
                             }
@@ -141,6 +142,7 @@ namespace DalvaRix
                                 else
                                 {
                                     // In case of an error, reset the list
+                                    r.Close();
                                     return (new ArrayList());    
                                 }
 
@@ -167,6 +169,7 @@ namespace DalvaRix
                                         else
                                         {
                                             // In case of an error, reset the list - older versions seem to output empty lines
+                                            r.Close();
                                             return (new ArrayList()); 
                                         }
                                     }
