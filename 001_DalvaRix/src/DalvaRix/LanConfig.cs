@@ -151,10 +151,10 @@ namespace DalvaRix
                                 if (!IPAddress.Contains("COM"))
                                 {
                                     // trim ports in there *before* having an empty string that could be changed by someone who fabricated LANconfing.ini ;-)
-                                    if (IPAddress.Contains(":"))
+                                    if (IPAddress.Split(':').Length == 2)
                                     {
-                                        // Splitting on colon also cuts IPv6 addresses down to
-                                        // their first group.
+                                        // Only a single colon marks a port; an IPv6 address has
+                                        // more and is kept whole.
                                         IPAddress = IPAddress.Split(':')[0];
                                     }
 
