@@ -188,9 +188,7 @@ namespace DalvaRix
             }
             if (result != null && result.Pdu.ErrorStatus == 0)
             {
-                Int32 i = 0;
-                _TlsVersions = Int32.Parse(result.Pdu.VbList[i].Value.ToString());
-                i++;
+                _TlsVersions = Int32.Parse(result.Pdu.VbList[0].Value.ToString());
             }
 
             pdu = new Pdu(PduType.Get);
@@ -207,11 +205,9 @@ namespace DalvaRix
             }
             if (result != null && result.Pdu.ErrorStatus == 0)
             {
-                Int32 i = 0;
                 // Takes the text from character 10 onward. A reply shorter than that makes
                 // Substring throw ArgumentOutOfRangeException.
-                _TlsVersions = Int32.Parse(result.Pdu.VbList[i].Value.ToString().Substring(10));
-                i++;
+                _TlsVersions = Int32.Parse(result.Pdu.VbList[0].Value.ToString().Substring(10));
             }
 
             //E-Mail
@@ -331,8 +327,7 @@ namespace DalvaRix
                                 // repeated column-1 key throws ArgumentException.
                                 if (index_str.StartsWith("1."))
                                 {
-                                    AccessListEntry ale = new AccessListEntry(v.Value.ToString());
-                                    _Access_List.Add(pre, ale);
+                                    _Access_List.Add(pre, new AccessListEntry(v.Value.ToString()));
                                 }
                                 else if (index_str.StartsWith("2."))
                                 {
@@ -419,8 +414,7 @@ namespace DalvaRix
                                     pre = index_str.Substring(1);
                                     if (index_str.StartsWith("1."))
                                     {
-                                        AccessListEntry ale = new AccessListEntry(v.Value.ToString());
-                                        _Lancapi_Access_List.Add(pre, ale);
+                                        _Lancapi_Access_List.Add(pre, new AccessListEntry(v.Value.ToString()));
                                     }
                                     else if (index_str.StartsWith("2."))
                                     {
