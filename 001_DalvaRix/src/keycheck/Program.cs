@@ -103,7 +103,7 @@ namespace keycheck
 
             try
             {
-                ((HttpWebRequest) WebRequest.Create(URL)).GetResponse();
+                WebRequest.Create(URL).GetResponse();
             } 
             catch (WebException e)
             {
